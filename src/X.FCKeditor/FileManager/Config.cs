@@ -1,0 +1,90 @@
+using System;
+using System.Text;
+using System.Web;
+
+namespace X.FCKeditor.FileManager
+{
+	internal sealed class Config
+	{
+		const string Key_UserFilePath = "UserFilePath=";
+
+		const string Key_UserFileMaxSize = "UserFileMaxSize=";
+
+		const string Key_UserFileDeniedExtensions = "UserFileDeniedExtensions=";
+
+		const string Key_UserFileCanCreateFolder = "UserFileCanCreateFolder=";
+
+		private bool userFileCanCreateFolder;
+
+		private string userFilePath = "~/FCK_UserFiles/";
+		public string UserFilePath
+		{
+			get { return userFilePath; }
+			set { userFilePath = value; }
+		}
+
+		private int userFileMaxSize = 200;
+		public int UserFileMaxSize
+		{
+			get { return userFileMaxSize; }
+			set { userFileMaxSize = value; }
+		}
+
+		private string userFileDeniedExtensions = ".(asp|aspx|asmx)$";
+		public string UserFileDeniedExtensions
+		{
+			get { return userFileDeniedExtensions; }
+			set { userFileDeniedExtensions = value; }
+		}
+
+		public bool UserFileCanCreateFolder
+		{
+			get { return userFileCanCreateFolder; }
+			set { userFileCanCreateFolder = value; }
+		}
+
+		public Config() { }
+
+		public Config(string path, int size, string exts, bool canCreate)
+		{
+			this.userFilePath = path;
+			this.userFileMaxSize = size;
+			this.userFileDeniedExtensions = exts;
+			this.userFileCanCreateFolder = canCreate;
+		}
+
+		public Config(string encodeConfig)
+		{
+			string[] s = System.Text.Encoding.Default.GetString(Convert.FromBase64String(HttpUtility.UrlDecode(encodeConfig))).Split(":".ToCharArray());
+			foreach (string str in s)
+			{
+				if (str.StartsWith(Key_UserFilePath))
+				{
+					this.userFilePath = str.Substring(Key_UserFilePath.Length);
+				}
+				if (str.StartsWith(Key_UserFileMaxSize))
+				{
+					this.userFileMaxSize = Convert.ToInt32(str.Substring(Key_UserFileMaxSize.Length));
+				}
+				if (str.StartsWith(Key_UserFileDeniedExtensions))
+				{
+					this.userFileDeniedExtensions = str.Substring(Key_UserFileDeniedExtensions.Length);
+				}
+				if (str.StartsWith(Key_UserFileCanCreateFolder))
+				{
+					this.userFileCanCreateFolder = Convert.ToBoolean(str.Substring(Key_UserFileCanCreateFolder.Length));
+				}
+			}
+		}
+
+		public string GetEncodeConfig()
+		{
+			StringBuilder configString = new StringBuilder();
+			configString.AppendFormat("{0}{1}:", Key_UserFilePath, userFilePath);
+			configString.AppendFormat("{0}{1}:", Key_UserFileMaxSize, userFileMaxSize);
+			configString.AppendFormat("{0}{1}:", Key_UserFileDeniedExtensions, userFileDeniedExtensions);
+			configString.AppendFormat("{0}{1}", Key_UserFileCanCreateFolder, userFileCanCreateFolder);
+			return HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.Default.GetBytes(configString.ToString())));
+		}
+	}
+}
