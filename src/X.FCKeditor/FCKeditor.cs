@@ -236,6 +236,8 @@ namespace X.FCKeditor
 			string currentPageUrl = HttpContext.Current.Request.Path;
 			string filePath = currentPageUrl + "." + this.ClientID + ".js";
 			string configFilePhysicalPath = HttpContext.Current.Server.MapPath(filePath);
+			//每次都注册 __doPostBack，配置文件中的保存命令要调用它
+			string postBackEventReference = Page.ClientScript.GetPostBackEventReference(this, string.Empty);
 			//判断自定义配置文件是否已存在，如否则生成该文件。
 			if (!File.Exists(configFilePhysicalPath) || OverWriteCustomConfigurationFile)
 			{
@@ -247,7 +249,7 @@ namespace X.FCKeditor
 
 					if (saveClick != null)
 					{
-						tw.WriteLine("FCKSaveCommand.prototype.Execute=function(){window.parent." + Page.ClientScript.GetPostBackEventReference(this, string.Empty) + ";};");
+						tw.WriteLine("FCKSaveCommand.prototype.Execute=function(){window.parent." + postBackEventReference + ";};");
 					}
 					else
 					{
