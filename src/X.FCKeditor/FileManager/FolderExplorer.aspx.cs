@@ -55,7 +55,7 @@ namespace X.FCKeditor.FileManager
 			string[] dirs = Directory.GetDirectories(Server.MapPath(path));
 			for (int i = 0; i < dirs.Length; i++)
 			{
-				dirs[i] = dirs[i].Substring(dirs[i].LastIndexOf("\\") + 1);
+				dirs[i] = dirs[i].Substring(dirs[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			}
 			return dirs;
 		}
