@@ -7,6 +7,8 @@ root=$(cd "$(dirname "$0")" && pwd)
 site=$root/src/FCKeditorLite
 dotnet build "$root/src/X.FCKeditor/X.FCKeditor.csproj" -nologo -v q
 mkdir -p "$site/FCK_UserFiles/File" "$site/FCK_UserFiles/Image" "$site/FCK_UserFiles/Flash"
+# the config scripts that the control writes carry its signed file manager settings: written anew each start
+find "$site" -name '*.aspx.*.js' -delete
 run=$(mktemp -d)
 cat > "$run/nginx.conf" <<CONF
 user $(id -un);

@@ -25,13 +25,11 @@ namespace X.FCKeditor.Tests
 
 			string script = site.Get(Regex.Match(page, "id=\"FCKeditor1___Config\" value=\"CustomConfigurationsPath=/([^\"]+)\"").Groups[1].Value);
 			Assert.Contains("FCKSaveCommand.prototype.Execute=function(){window.parent.__doPostBack('FCKeditor1','');};", script);
-			string config = site.Config();
-			Assert.NotEmpty(config);
 			foreach (string kind in new[] { "Link", "Image", "Flash" })
 			{
 				string type = kind == "Link" ? "File" : kind;
-				Assert.Contains(string.Format("FCKConfig.{0}BrowserURL='/FCKeditor/FileManager/Browser.html?Type={1}&Config={2}';", kind, type, config), script);
-				Assert.Contains(string.Format("FCKConfig.{0}UploadURL='/FCKeditor/FileManager/Uploader.aspx?Type={1}&Config={2}';", kind, type, config), script);
+				Assert.Matches(string.Format(@"FCKConfig\.{0}BrowserURL='/FCKeditor/FileManager/Browser\.html\?Type={1}&Config=[\w-]+';", kind, type), script);
+				Assert.Matches(string.Format(@"FCKConfig\.{0}UploadURL='/FCKeditor/FileManager/Uploader\.aspx\?Type={1}&Config=[\w-]+';", kind, type), script);
 			}
 
 			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, Site.Url + "Default.aspx");

@@ -25,25 +25,25 @@ namespace X.FCKeditor.Tests
 		[Fact]
 		public void TreeShowsNestedFolders()
 		{
-			Directory.CreateDirectory(Path.Combine(site.UserFiles, "Image", name, "b"));
+			Directory.CreateDirectory(Path.Combine(site.UserFiles, "Image", name, "it's"));
 			string tree = site.Get(Pages + "FolderExplorer.aspx?Type=Image&Config=" + config);
-			Assert.Contains(string.Format("showFolder(&#39;~/FCK_UserFiles/Image/{0}/b/&#39;,&#39;/Image/{0}/b/&#39;);", name), tree);
+			Assert.Contains(string.Format("showFolder(&#39;~/FCK_UserFiles/Image/{0}/it\\u0027s/&#39;,&#39;/Image/{0}/it\\u0027s/&#39;);", name), tree);
 		}
 
 		[Fact]
 		public void ListingShowsParentFoldersAndFilesWithIcons()
 		{
 			string folder = Path.Combine(site.UserFiles, "Image", name);
-			Directory.CreateDirectory(Path.Combine(folder, "sub"));
-			File.WriteAllBytes(Path.Combine(folder, "photo.png"), new byte[1500]);
+			Directory.CreateDirectory(Path.Combine(folder, "it's"));
+			File.WriteAllBytes(Path.Combine(folder, "it's.png"), new byte[1500]);
 			File.WriteAllText(Path.Combine(folder, "notes.txt"), "notes");
 
 			string listing = site.Get(Pages + "FolderLister.aspx?Type=Image&Config=" + config + "&folder=~/FCK_UserFiles/Image/" + name + "/");
 			Assert.Contains("onclick=\"showFolder(&#39;~/FCK_UserFiles/Image/&#39;,&#39;/Image/&#39;);\">", listing);
 			Assert.Contains("<td>..</td>", listing);
-			Assert.Contains(string.Format("showFolder(&#39;~/FCK_UserFiles/Image/{0}/sub/&#39;,&#39;/Image/{0}/sub/&#39;);", name), listing);
-			Assert.Contains(string.Format("previewImage(event,&#39;/FCK_UserFiles/Image/{0}/photo.png&#39;,true);", name), listing);
-			Assert.Contains("<td>photo.png</td><td align=\"right\">1 KB</td><td>Image</td>", listing);
+			Assert.Contains(string.Format("showFolder(&#39;~/FCK_UserFiles/Image/{0}/it\\u0027s/&#39;,&#39;/Image/{0}/it\\u0027s/&#39;);", name), listing);
+			Assert.Contains(string.Format("previewImage(event,&#39;/FCK_UserFiles/Image/{0}/it\\u0027s.png&#39;,true);", name), listing);
+			Assert.Contains("<td>it&#39;s.png</td><td align=\"right\">1 KB</td><td>Image</td>", listing);
 			Assert.Contains(string.Format("selectFile(&#39;/FCK_UserFiles/Image/{0}/notes.txt&#39;);", name), listing);
 			Assert.Contains("<td>notes.txt</td><td align=\"right\">5 Bytes</td><td>File</td>", listing);
 
@@ -72,7 +72,8 @@ namespace X.FCKeditor.Tests
 
 			string denied = Convert.ToBase64String(Encoding.UTF8.GetBytes(
 				"UserFilePath=~/FCK_UserFiles/:UserFileMaxSize=200:UserFileDeniedExtensions=.(asp|aspx|asmx)$:UserFileCanCreateFolder=False"));
-			Assert.DoesNotContain("PanelFolderCreator", site.Get(Pages + "CurrentFolder.aspx?Type=Image&Config=" + Uri.EscapeDataString(denied)));
+			// settings that the control did not write are refused
+			Assert.Equal(500, (int)site.Client.GetAsync(Site.Url + Pages + "CurrentFolder.aspx?Type=Image&Config=" + Uri.EscapeDataString(denied)).Result.StatusCode);
 		}
 
 		[Fact]
@@ -90,6 +91,7 @@ namespace X.FCKeditor.Tests
 			Assert.Contains("OnUploadCompleted(202,'','','上传的文件不能为空。');", upload("File", "empty.txt", 0, null));
 			Assert.Contains("OnUploadCompleted(1,'','','上传的文件不能超过 200 KB。');", upload("File", "big.txt", 200 * 1024 + 1, null));
 			Assert.Contains("OnUploadCompleted(1,'','','不允许上传该类型的文件。');", upload("File", "page.aspx", 10, null));
+			Assert.Contains("OnUploadCompleted(1,'','','不允许上传该类型的文件。');", upload("File", "web.config", 10, null));
 		}
 
 		string upload(string type, string fileName, int size, string saveFolder)

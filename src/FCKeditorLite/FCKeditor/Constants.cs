@@ -6,7 +6,7 @@ namespace X.FCKeditor
     public const string DEFAULT_UserFileBrowserUrl = "~/FCKeditor/FileManager/Browser.html";
     public const string DEFAULT_UserFilePath = "~/FCK_UserFiles/";
     public const int DEFAULT_UserFileMaxSize = 200;
-    public const string DEFAULT_UserFileDeniedExtensions = ".(asp|aspx|asmx)$";
+    public const string DEFAULT_UserFileDeniedExtensions = ".(asp|aspx|asmx|ashx|axd|svc|rem|soap|cshtml|vbhtml|asa|cer|cdx|shtml|shtm|stm|config)$";
 
     public const string DEFAULT_BasePath = "~/FCKeditor/";
     public const string DEFAULT_ToolbarSet = "Basic";

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Text;
 using System.Web;
+using System.Web.Security;
 
 namespace X.FCKeditor.FileManager
 {
@@ -30,7 +32,7 @@ namespace X.FCKeditor.FileManager
 			set { userFileMaxSize = value; }
 		}
 
-		private string userFileDeniedExtensions = ".(asp|aspx|asmx)$";
+		private string userFileDeniedExtensions = ".(asp|aspx|asmx|ashx|axd|svc|rem|soap|cshtml|vbhtml|asa|cer|cdx|shtml|shtm|stm|config)$";
 		public string UserFileDeniedExtensions
 		{
 			get { return userFileDeniedExtensions; }
@@ -55,7 +57,7 @@ namespace X.FCKeditor.FileManager
 
 		public Config(string encodeConfig)
 		{
-			string[] s = System.Text.Encoding.Default.GetString(Convert.FromBase64String(HttpUtility.UrlDecode(encodeConfig))).Split(":".ToCharArray());
+			string[] s = System.Text.Encoding.Default.GetString(MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(HttpUtility.UrlDecode(encodeConfig)), typeof(Config).FullName)).Split(":".ToCharArray());
 			foreach (string str in s)
 			{
 				if (str.StartsWith(Key_UserFilePath))
@@ -77,6 +79,20 @@ namespace X.FCKeditor.FileManager
 			}
 		}
 
+		/// <summary>
+		/// 用户文件的虚拟路径映射为物理路径，路径不在 UserFilePath 之内时抛出异常
+		/// </summary>
+		public string MapPath(HttpServerUtility server, string path)
+		{
+			string root = Path.GetFullPath(server.MapPath(userFilePath)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			string fullPath = Path.GetFullPath(server.MapPath(path));
+			if (!(fullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(root))
+			{
+				throw new HttpException(403, "路径不在用户文件目录之内。");
+			}
+			return fullPath;
+		}
+
 		public string GetEncodeConfig()
 		{
 			StringBuilder configString = new StringBuilder();
@@ -84,7 +100,7 @@ namespace X.FCKeditor.FileManager
 			configString.AppendFormat("{0}{1}:", Key_UserFileMaxSize, userFileMaxSize);
 			configString.AppendFormat("{0}{1}:", Key_UserFileDeniedExtensions, userFileDeniedExtensions);
 			configString.AppendFormat("{0}{1}", Key_UserFileCanCreateFolder, userFileCanCreateFolder);
-			return HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.Default.GetBytes(configString.ToString())));
+			return HttpUtility.UrlEncode(HttpServerUtility.UrlTokenEncode(MachineKey.Protect(Encoding.Default.GetBytes(configString.ToString()), typeof(Config).FullName)));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -30,7 +31,7 @@ namespace X.FCKeditor.FileManager
 		{
 			TreeNode root = new TreeNode("/", configManager.UserFilePath);
 			root.SelectAction = TreeNodeSelectAction.Select;
-			root.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", root.Value, root.Value.Substring(configManager.UserFilePath.Length - 1));
+			root.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", HttpUtility.JavaScriptStringEncode(root.Value).Replace("%", "%25"), HttpUtility.JavaScriptStringEncode(root.Value.Substring(configManager.UserFilePath.Length - 1)).Replace("%", "%25"));
 			root.ToolTip = root.ValuePath;
 			root.Expanded = true;
 			root.PopulateOnDemand = true;
@@ -43,7 +44,7 @@ namespace X.FCKeditor.FileManager
 			for (int i = 0; i < subDirs.Length; i++)
 			{
 				TreeNode subNode = new TreeNode(subDirs[i], node.Value + subDirs[i] + "/");
-				subNode.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", subNode.Value, subNode.Value.Substring(configManager.UserFilePath.Length - 1));
+				subNode.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", HttpUtility.JavaScriptStringEncode(subNode.Value).Replace("%", "%25"), HttpUtility.JavaScriptStringEncode(subNode.Value.Substring(configManager.UserFilePath.Length - 1)).Replace("%", "%25"));
 				subNode.Expanded = true;
 				subNode.PopulateOnDemand = true;
 				node.ChildNodes.Add(subNode);
@@ -52,7 +53,7 @@ namespace X.FCKeditor.FileManager
 
 		private string[] getSubDirectoryNames(string path)
 		{
-			string[] dirs = Directory.GetDirectories(Server.MapPath(path));
+			string[] dirs = Directory.GetDirectories(configManager.MapPath(Server, path));
 			for (int i = 0; i < dirs.Length; i++)
 			{
 				dirs[i] = dirs[i].Substring(dirs[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);

@@ -49,7 +49,7 @@ namespace X.FCKeditor.FileManager
 				}
 
 				string folderPath = configManager.UserFilePath.TrimEnd("/".ToCharArray()) + relativePath;
-				string savePath = Server.MapPath(folderPath);
+				string savePath = configManager.MapPath(Server, folderPath);
 				string extentions = configManager.UserFileDeniedExtensions;
 				int size = configManager.UserFileMaxSize;
 

@@ -52,7 +52,7 @@ namespace X.FCKeditor.FileManager
           + HiddenFieldCurrentFolder.Value + TextBoxCreateFolder.Text.Trim();
         LabelCurrentFolder.Text = HiddenFieldCurrentFolder.Value;
 
-        string fullPath = Server.MapPath(path);
+        string fullPath = configManager.MapPath(Server, path);
         if (Directory.Exists(fullPath))
         {
           LabelScriptContainer.Text = string.Format(scriptHelper_Message, "false", "目录已经存在。");

@@ -61,7 +61,7 @@ namespace X.FCKeditor.FileManager
 
 
       TableCell c2 = new TableCell();
-      c2.Text = data.Name;
+      c2.Text = HttpUtility.HtmlEncode(data.Name);
 
       TableCell c3 = new TableCell();
       c3.Text = data.Size;
@@ -103,14 +103,14 @@ namespace X.FCKeditor.FileManager
       TableRow row = createTableRow(data);
       row.Attributes.Add("onmouseover", "this.bgColor='#f7f7f7'");
       row.Attributes.Add("onmouseout", "this.bgColor='#ffffff'");
-      row.Attributes.Add("onclick", string.Format("showFolder('{0}','{1}');", parentPath, parentPath.Substring(configManager.UserFilePath.Length - 1)));
+      row.Attributes.Add("onclick", string.Format("showFolder('{0}','{1}');", HttpUtility.JavaScriptStringEncode(parentPath), HttpUtility.JavaScriptStringEncode(parentPath.Substring(configManager.UserFilePath.Length - 1))));
 
       TableFolderLister.Rows.Add(row);
     }
 
     private void loadFolders(string path)
     {
-      string[] dirs = Directory.GetDirectories(Server.MapPath(path));
+      string[] dirs = Directory.GetDirectories(configManager.MapPath(Server, path));
       string childPath;
       foreach (string dirPath in dirs)
       {
@@ -120,7 +120,7 @@ namespace X.FCKeditor.FileManager
         childPath = path + di.Name + "/";
         row.Attributes.Add("onmouseover", "this.bgColor='#f7f7f7'");
         row.Attributes.Add("onmouseout", "this.bgColor='#ffffff'");
-        row.Attributes.Add("onclick", string.Format("showFolder('{0}','{1}');", childPath, childPath.Substring(configManager.UserFilePath.Length - 1)));
+        row.Attributes.Add("onclick", string.Format("showFolder('{0}','{1}');", HttpUtility.JavaScriptStringEncode(childPath), HttpUtility.JavaScriptStringEncode(childPath.Substring(configManager.UserFilePath.Length - 1))));
 
         TableFolderLister.Rows.Add(row);
       }
@@ -128,7 +128,7 @@ namespace X.FCKeditor.FileManager
 
     private void loadFiles(string path)
     {
-      string[] files = Directory.GetFiles(Server.MapPath(path));
+      string[] files = Directory.GetFiles(configManager.MapPath(Server, path));
       foreach (string filePath in files)
       {
         FileInfo fi = new FileInfo(filePath);
@@ -144,8 +144,8 @@ namespace X.FCKeditor.FileManager
         string fileUrl = path + fi.Name;
         if (data.Category == "Image")
         {
-          row.Attributes.Add("onmouseover", string.Format("this.bgColor='#f7f7f7';previewImage(event,'{0}',true);", HttpUtility.UrlDecode(ResolveUrl(fileUrl))));
-          row.Attributes.Add("onmouseout", string.Format("this.bgColor='#ffffff';previewImage(event,'{0}',false);", HttpUtility.UrlDecode(ResolveUrl(fileUrl))));
+          row.Attributes.Add("onmouseover", string.Format("this.bgColor='#f7f7f7';previewImage(event,'{0}',true);", HttpUtility.JavaScriptStringEncode(HttpUtility.UrlDecode(ResolveUrl(fileUrl)))));
+          row.Attributes.Add("onmouseout", string.Format("this.bgColor='#ffffff';previewImage(event,'{0}',false);", HttpUtility.JavaScriptStringEncode(HttpUtility.UrlDecode(ResolveUrl(fileUrl)))));
         }
         else
         {
@@ -153,7 +153,7 @@ namespace X.FCKeditor.FileManager
           row.Attributes.Add("onmouseout", "this.bgColor='#ffffff'");
         }
 
-        row.Attributes.Add("onclick", string.Format("selectFile('{0}');", HttpUtility.UrlDecode(ResolveUrl(fileUrl))));
+        row.Attributes.Add("onclick", string.Format("selectFile('{0}');", HttpUtility.JavaScriptStringEncode(HttpUtility.UrlDecode(ResolveUrl(fileUrl)))));
 
         TableFolderLister.Rows.Add(row);
       }
