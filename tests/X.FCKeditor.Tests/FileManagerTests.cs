@@ -70,7 +70,7 @@ namespace X.FCKeditor.Tests
 			Assert.True(Directory.Exists(Path.Combine(site.UserFiles, "Image", name)));
 			Assert.Contains("OnCreateFolderCompleted(false,'目录已经存在。');", site.Post(url, new FormUrlEncodedContent(form)));
 
-			string denied = Convert.ToBase64String(Encoding.UTF8.GetBytes(
+			string denied = System.Web.HttpServerUtility.UrlTokenEncode(Encoding.UTF8.GetBytes(
 				"UserFilePath=~/FCK_UserFiles/:UserFileMaxSize=200:UserFileDeniedExtensions=.(asp|aspx|asmx)$:UserFileCanCreateFolder=False"));
 			// settings that the control did not write are refused
 			Assert.Equal(500, (int)site.Client.GetAsync(Site.Url + Pages + "CurrentFolder.aspx?Type=Image&Config=" + Uri.EscapeDataString(denied)).Result.StatusCode);
