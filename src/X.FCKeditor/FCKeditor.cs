@@ -122,13 +122,13 @@ namespace X.FCKeditor
 		/// 文件类型的过滤，	以小写的形式输入正则表达式	
 		/// 禁止上传的文件。例如： ".(asp|php|php3)$"
 		/// </summary>
-		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue(".(asp|aspx|asmx|ashx|axd|svc|rem|soap|cshtml|vbhtml|asa|cer|cdx|shtml|shtm|stm|config)$")]
+		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue(Constants.DEFAULT_UserFileDeniedExtensions)]
 		public string UserFileDeniedExtensions
 		{
 			get
 			{
 				string s = (string)ViewState["UserFileDeniedExtensions"];
-				return (s == null ? ".(asp|aspx|asmx|ashx|axd|svc|rem|soap|cshtml|vbhtml|asa|cer|cdx|shtml|shtm|stm|config)$" : s.ToLower());
+				return (s == null ? Constants.DEFAULT_UserFileDeniedExtensions : s.ToLower());
 			}
 			set { ViewState["UserFileDeniedExtensions"] = value.ToLower(); }
 		}

@@ -32,7 +32,7 @@ namespace X.FCKeditor.FileManager
 			set { userFileMaxSize = value; }
 		}
 
-		private string userFileDeniedExtensions = ".(asp|aspx|asmx|ashx|axd|svc|rem|soap|cshtml|vbhtml|asa|cer|cdx|shtml|shtm|stm|config)$";
+		private string userFileDeniedExtensions = Constants.DEFAULT_UserFileDeniedExtensions;
 		public string UserFileDeniedExtensions
 		{
 			get { return userFileDeniedExtensions; }
