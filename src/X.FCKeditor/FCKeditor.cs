@@ -255,14 +255,14 @@ namespace X.FCKeditor
 					{
 						tw.WriteLine("FCKSaveCommand.prototype.Execute=function(){alert('The SaveEvent is not configured! ');};");
 					}
-					X.FCKeditor.FileManager.Config fileManagerCongitguration = new X.FCKeditor.FileManager.Config(
+					X.FCKeditor.FileManager.Config fileManagerConfiguration = new X.FCKeditor.FileManager.Config(
 						this.UserFilePath, this.UserFileMaxSize, this.UserFileDeniedExtensions, UserFileCanCreateFolder);
-					tw.WriteLine(string.Format("FCKConfig.LinkBrowserURL='{0}?Type=File&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerCongitguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.LinkUploadURL='{0}?Type=File&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerCongitguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.ImageBrowserURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerCongitguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.ImageUploadURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerCongitguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.FlashBrowserURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerCongitguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.FlashUploadURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerCongitguration.GetEncodeConfig()));
+					tw.WriteLine(string.Format("FCKConfig.LinkBrowserURL='{0}?Type=File&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerConfiguration.GetEncodeConfig()));
+					tw.WriteLine(string.Format("FCKConfig.LinkUploadURL='{0}?Type=File&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerConfiguration.GetEncodeConfig()));
+					tw.WriteLine(string.Format("FCKConfig.ImageBrowserURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerConfiguration.GetEncodeConfig()));
+					tw.WriteLine(string.Format("FCKConfig.ImageUploadURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerConfiguration.GetEncodeConfig()));
+					tw.WriteLine(string.Format("FCKConfig.FlashBrowserURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerConfiguration.GetEncodeConfig()));
+					tw.WriteLine(string.Format("FCKConfig.FlashUploadURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerConfiguration.GetEncodeConfig()));
 					tw.WriteLine(CustomConfiguration);
 
 					tw.Flush();

@@ -50,8 +50,8 @@ namespace X.FCKeditor.FileManager
 
 				string folderPath = configManager.UserFilePath.TrimEnd("/".ToCharArray()) + relativePath;
 				string savePath = configManager.MapPath(Server, folderPath);
-				string extentions = configManager.UserFileDeniedExtensions;
-				int size = configManager.UserFileMaxSize;
+				string deniedExtensions = configManager.UserFileDeniedExtensions;
+				int maxSize = configManager.UserFileMaxSize;
 
 				if (upFile == null || upFile.ContentLength == 0)
 				{
@@ -59,13 +59,13 @@ namespace X.FCKeditor.FileManager
 					return;
 				}
 
-				if (upFile.ContentLength > size * 1024)
+				if (upFile.ContentLength > maxSize * 1024)
 				{
-					sendUploadResults(ErrorNumber.CustomError, string.Concat("上传的文件不能超过 ", size, " KB。"));
+					sendUploadResults(ErrorNumber.CustomError, string.Concat("上传的文件不能超过 ", maxSize, " KB。"));
 					return;
 				}
 
-				if (System.Text.RegularExpressions.Regex.IsMatch(new FileInfo(upFile.FileName).Extension.ToLower(), extentions))
+				if (System.Text.RegularExpressions.Regex.IsMatch(new FileInfo(upFile.FileName).Extension.ToLower(), deniedExtensions))
 				{
 					sendUploadResults(ErrorNumber.CustomError, "不允许上传该类型的文件。");
 					return;
@@ -73,7 +73,7 @@ namespace X.FCKeditor.FileManager
 
 				string fileName = Path.GetFileName(upFile.FileName);
 				string filePath;
-				string fileRUL = string.Empty;
+				string fileUrl = string.Empty;
 				int suffix = 0;
 				ErrorNumber state = ErrorNumber.Success;
 				string message = string.Empty;
@@ -90,9 +90,9 @@ namespace X.FCKeditor.FileManager
 				}
 
 				upFile.SaveAs(filePath);
-				fileRUL = ResolveClientUrl(ResolveUrl(folderPath + fileName));
+				fileUrl = ResolveClientUrl(ResolveUrl(folderPath + fileName));
 
-				sendUploadResults(state, fileRUL, fileName, message);
+				sendUploadResults(state, fileUrl, fileName, message);
 			}
 			catch (Exception ex)
 			{

@@ -134,11 +134,11 @@ namespace X.FCKeditor.FileManager
         FileInfo fi = new FileInfo(filePath);
 
         string ext = fi.Extension.ToLower();
-        string iconName = System.Text.RegularExpressions.Regex.IsMatch(ext, Constants.AvailableIconExts)
+        string iconUrl = System.Text.RegularExpressions.Regex.IsMatch(ext, Constants.AvailableIconExts)
           ? GetIcon(ext.Substring(1) + ".gif")
           : GetIcon("default.gif");
 
-        FolderFileInfo data = new FolderFileInfo(iconName, fi);
+        FolderFileInfo data = new FolderFileInfo(iconUrl, fi);
         TableRow row = createTableRow(data);
 
         string fileUrl = path + fi.Name;
