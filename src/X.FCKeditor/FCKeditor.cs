@@ -70,7 +70,7 @@ namespace X.FCKeditor
 		/// <summary>
 		/// 用户文件保存路径，以 / 结尾
 		/// </summary>
-		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue("~/FCK_UserFiles/")]
+		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue(Constants.DEFAULT_UserFilePath)]
 		public string UserFilePath
 		{
 			get
@@ -81,7 +81,7 @@ namespace X.FCKeditor
 					if (!s.EndsWith("/")) return s + "/";
 					return s;
 				}
-				return "~/FCK_UserFiles/";
+				return Constants.DEFAULT_UserFilePath;
 			}
 			set { ViewState["UserFilePath"] = value; }
 		}
@@ -89,7 +89,7 @@ namespace X.FCKeditor
 		/// <summary>
 		/// 文件上传页面 URL，用于上传文件
 		/// </summary>
-		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue("~/FCKeditor/FileManager/Uploader.aspx")]
+		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue(Constants.DEFAULT_UserFileUploaderUrl)]
 		public string UploaderUrl
 		{
 			get
@@ -97,7 +97,7 @@ namespace X.FCKeditor
 				string s = (string)ViewState["UploaderUrl"];
 				if (s != null && s != string.Empty)
 					return s;
-				return "~/FCKeditor/FileManager/Uploader.aspx";
+				return Constants.DEFAULT_UserFileUploaderUrl;
 			}
 			set { ViewState["UploaderUrl"] = value; }
 		}
@@ -105,7 +105,7 @@ namespace X.FCKeditor
 		/// <summary>
 		/// 文件浏览页面 URL ，用于浏览文件
 		/// </summary>
-		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue("~/FCKeditor/FileManager/Browser.html")]
+		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue(Constants.DEFAULT_UserFileBrowserUrl)]
 		public string BrowserUrl
 		{
 			get
@@ -113,7 +113,7 @@ namespace X.FCKeditor
 				string s = (string)ViewState["BrowserUrl"];
 				if (s != null && s != string.Empty)
 					return s;
-				return "~/FCKeditor/FileManager/Browser.html";
+				return Constants.DEFAULT_UserFileBrowserUrl;
 			}
 			set { ViewState["BrowserUrl"] = value; }
 		}
@@ -136,13 +136,13 @@ namespace X.FCKeditor
 		/// <summary>
 		/// 文件上传最大值(单位是KB)
 		/// </summary>
-		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue(200)]
+		[Category("FileManager"), Bindable(true), Localizable(true), DefaultValue(Constants.DEFAULT_UserFileMaxSize)]
 		public int UserFileMaxSize
 		{
 			get
 			{
 				object o = ViewState["UserFileMaxSize"];
-				return (o == null || Convert.ToInt32(o) == 0 ? 200 : Convert.ToInt32(o));
+				return (o == null || Convert.ToInt32(o) == 0 ? Constants.DEFAULT_UserFileMaxSize : Convert.ToInt32(o));
 			}
 			set { ViewState["UserFileMaxSize"] = value; }
 		}
@@ -164,7 +164,7 @@ namespace X.FCKeditor
 		/// <summary>
 		/// FCKeditor路径，以 / 结尾
 		/// </summary>
-		[Category("Configuration"), Bindable(true), Localizable(true), DefaultValue("~/FCKeditor/")]
+		[Category("Configuration"), Bindable(true), Localizable(true), DefaultValue(Constants.DEFAULT_BasePath)]
 		public string BasePath
 		{
 			get
@@ -175,7 +175,7 @@ namespace X.FCKeditor
 					if (!s.EndsWith("/")) return s + "/";
 					return s;
 				}
-				return "~/FCKeditor/";
+				return Constants.DEFAULT_BasePath;
 			}
 			set { ViewState["BasePath"] = value; }
 		}
@@ -183,13 +183,13 @@ namespace X.FCKeditor
 		/// <summary>
 		/// 选择使用哪种工具条设定
 		/// </summary>
-		[Category("Configuration"), Bindable(true), Localizable(true), DefaultValue("Basic")]
+		[Category("Configuration"), Bindable(true), Localizable(true), DefaultValue(Constants.DEFAULT_ToolbarSet)]
 		public string ToolbarSet
 		{
 			get
 			{
 				string s = (string)ViewState["ToolbarSet"];
-				return s == null || s == string.Empty ? "Basic" : s;
+				return s == null || s == string.Empty ? Constants.DEFAULT_ToolbarSet : s;
 			}
 			set { ViewState["ToolbarSet"] = value; }
 		}

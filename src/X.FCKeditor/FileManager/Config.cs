@@ -18,14 +18,14 @@ namespace X.FCKeditor.FileManager
 
 		private bool userFileCanCreateFolder;
 
-		private string userFilePath = "~/FCK_UserFiles/";
+		private string userFilePath = Constants.DEFAULT_UserFilePath;
 		public string UserFilePath
 		{
 			get { return userFilePath; }
 			set { userFilePath = value; }
 		}
 
-		private int userFileMaxSize = 200;
+		private int userFileMaxSize = Constants.DEFAULT_UserFileMaxSize;
 		public int UserFileMaxSize
 		{
 			get { return userFileMaxSize; }
