@@ -257,12 +257,13 @@ namespace X.FCKeditor
 					}
 					X.FCKeditor.FileManager.Config fileManagerConfiguration = new X.FCKeditor.FileManager.Config(
 						this.UserFilePath, this.UserFileMaxSize, this.UserFileDeniedExtensions, UserFileCanCreateFolder);
-					tw.WriteLine(string.Format("FCKConfig.LinkBrowserURL='{0}?Type=File&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerConfiguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.LinkUploadURL='{0}?Type=File&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerConfiguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.ImageBrowserURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerConfiguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.ImageUploadURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerConfiguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.FlashBrowserURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.BrowserUrl), fileManagerConfiguration.GetEncodeConfig()));
-					tw.WriteLine(string.Format("FCKConfig.FlashUploadURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.UploaderUrl), fileManagerConfiguration.GetEncodeConfig()));
+					string encodeConfig = fileManagerConfiguration.GetEncodeConfig();
+					tw.WriteLine(string.Format("FCKConfig.LinkBrowserURL='{0}?Type=File&Config={1}';", ResolveUrl(this.BrowserUrl), encodeConfig));
+					tw.WriteLine(string.Format("FCKConfig.LinkUploadURL='{0}?Type=File&Config={1}';", ResolveUrl(this.UploaderUrl), encodeConfig));
+					tw.WriteLine(string.Format("FCKConfig.ImageBrowserURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.BrowserUrl), encodeConfig));
+					tw.WriteLine(string.Format("FCKConfig.ImageUploadURL='{0}?Type=Image&Config={1}';", ResolveUrl(this.UploaderUrl), encodeConfig));
+					tw.WriteLine(string.Format("FCKConfig.FlashBrowserURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.BrowserUrl), encodeConfig));
+					tw.WriteLine(string.Format("FCKConfig.FlashUploadURL='{0}?Type=Flash&Config={1}';", ResolveUrl(this.UploaderUrl), encodeConfig));
 					tw.WriteLine(CustomConfiguration);
 
 					tw.Flush();

@@ -142,10 +142,11 @@ namespace X.FCKeditor.FileManager
         TableRow row = createTableRow(data);
 
         string fileUrl = path + fi.Name;
+        string scriptFileUrl = HttpUtility.JavaScriptStringEncode(HttpUtility.UrlDecode(ResolveUrl(fileUrl)));
         if (data.Category == "Image")
         {
-          row.Attributes.Add("onmouseover", string.Format("this.bgColor='#f7f7f7';previewImage(event,'{0}',true);", HttpUtility.JavaScriptStringEncode(HttpUtility.UrlDecode(ResolveUrl(fileUrl)))));
-          row.Attributes.Add("onmouseout", string.Format("this.bgColor='#ffffff';previewImage(event,'{0}',false);", HttpUtility.JavaScriptStringEncode(HttpUtility.UrlDecode(ResolveUrl(fileUrl)))));
+          row.Attributes.Add("onmouseover", string.Format("this.bgColor='#f7f7f7';previewImage(event,'{0}',true);", scriptFileUrl));
+          row.Attributes.Add("onmouseout", string.Format("this.bgColor='#ffffff';previewImage(event,'{0}',false);", scriptFileUrl));
         }
         else
         {
@@ -153,7 +154,7 @@ namespace X.FCKeditor.FileManager
           row.Attributes.Add("onmouseout", "this.bgColor='#ffffff'");
         }
 
-        row.Attributes.Add("onclick", string.Format("selectFile('{0}');", HttpUtility.JavaScriptStringEncode(HttpUtility.UrlDecode(ResolveUrl(fileUrl)))));
+        row.Attributes.Add("onclick", string.Format("selectFile('{0}');", scriptFileUrl));
 
         TableFolderLister.Rows.Add(row);
       }
