@@ -31,7 +31,7 @@ namespace X.FCKeditor.FileManager
 		{
 			TreeNode root = new TreeNode("/", configManager.UserFilePath);
 			root.SelectAction = TreeNodeSelectAction.Select;
-			root.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", HttpUtility.JavaScriptStringEncode(root.Value).Replace("%", "%25"), HttpUtility.JavaScriptStringEncode(root.Value.Substring(configManager.UserFilePath.Length - 1)).Replace("%", "%25"));
+			root.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", encodeLinkArgument(root.Value), encodeLinkArgument(root.Value.Substring(configManager.UserFilePath.Length - 1)));
 			root.ToolTip = root.ValuePath;
 			root.Expanded = true;
 			root.PopulateOnDemand = true;
@@ -44,7 +44,7 @@ namespace X.FCKeditor.FileManager
 			for (int i = 0; i < subDirs.Length; i++)
 			{
 				TreeNode subNode = new TreeNode(subDirs[i], node.Value + subDirs[i] + "/");
-				subNode.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", HttpUtility.JavaScriptStringEncode(subNode.Value).Replace("%", "%25"), HttpUtility.JavaScriptStringEncode(subNode.Value.Substring(configManager.UserFilePath.Length - 1)).Replace("%", "%25"));
+				subNode.NavigateUrl = string.Format("javascript:showFolder('{0}','{1}');", encodeLinkArgument(subNode.Value), encodeLinkArgument(subNode.Value.Substring(configManager.UserFilePath.Length - 1)));
 				subNode.Expanded = true;
 				subNode.PopulateOnDemand = true;
 				node.ChildNodes.Add(subNode);
@@ -59,6 +59,14 @@ namespace X.FCKeditor.FileManager
 				dirs[i] = dirs[i].Substring(dirs[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			}
 			return dirs;
+		}
+
+		/// <summary>
+		/// javascript: 链接中的字符串参数；浏览器先对链接做百分号解码，所以 % 写成 %25
+		/// </summary>
+		private static string encodeLinkArgument(string s)
+		{
+			return HttpUtility.JavaScriptStringEncode(s).Replace("%", "%25");
 		}
 
 		public string GetImage(string name)
